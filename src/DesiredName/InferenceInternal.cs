@@ -61,6 +61,18 @@ namespace Lantedor.Platform.Parsers.Interfaces
             return new Tuple<bool, double>(success, defaultValue);
         }
 
+        public static FSharpOption<U> toOptionFunc<T, U>(FSharpFunc<T, Tuple<bool, U>> tryParse, T s)
+        {
+            var result = tryParse.Invoke(s);
+            return result.Item1 ? FSharpOption<U>.Some(result.Item2) : FSharpOption<U>.None;
+        }
+
+        public static FSharpOption<bool> boolTryParse(string s)
+        {
+            var defaultValue = false;
+            return bool.TryParse(s, out defaultValue) ? FSharpOption<bool>.Some(defaultValue) : FSharpOption<bool>.None;
+        }
+
         [Serializable]
         public class GeoPoint
         {

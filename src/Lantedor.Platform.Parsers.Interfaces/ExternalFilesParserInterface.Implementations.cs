@@ -9,6 +9,7 @@ namespace Lantedor.Platform.Parsers.Interfaces {
   using Microsoft.FSharp.Core;
 
   [Serializable]
+  [CompilationMapping(SourceConstructFlags.RecordType)]
   public struct FileDialogKey :
     IEquatable<FileDialogKey>,
     IStructuralEquatable,
@@ -21,10 +22,13 @@ namespace Lantedor.Platform.Parsers.Interfaces {
       this.DialogKind = dialogType;
     }
 
+    [CompilationMapping(SourceConstructFlags.Field, 0)]
     public String Extension => this.FileExtension;
 
+    [CompilationMapping(SourceConstructFlags.Field, 1)]
     public String DisplayName => this.DisplayLabel;
 
+    [CompilationMapping(SourceConstructFlags.Field, 2)]
     public SelectParserDialog DialogType => this.DialogKind;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -142,6 +146,10 @@ namespace Lantedor.Platform.Parsers.Interfaces {
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
   [Serializable]
   public class SupportedParseFileTypeAttribute : Attribute {
+    public SupportedParseFileTypeAttribute(String extension) {
+      this.formattedExtension = extension;
+    }
+
     public String Extension => this.formattedExtension;
 
     internal String displayName;
@@ -180,6 +188,11 @@ namespace Lantedor.Platform.Parsers.Interfaces {
 
   [Serializable]
   public sealed class ParseError {
+    public ParseError(String message, Int32 statusCode) {
+      this.message = message;
+      this.statusCode = statusCode;
+    }
+
     internal String message;
 
     public Int32 StatusCode => this.statusCode;
@@ -238,6 +251,16 @@ namespace Lantedor.Platform.Correlation.Requests.Ingestion {
   using System.Collections.Generic;
   using System.Runtime.Serialization;
   using Lantedor.Platform.Parsers.Interfaces;
+
+  /// <summary>
+  /// What an ingestion request does to the stored rows.
+  /// </summary>
+  [Serializable]
+  public enum IngestionOperationType {
+    Insert = 0,
+    Update = 1,
+    Delete = 2,
+  }
 
   [DataContract]
   [Serializable]
