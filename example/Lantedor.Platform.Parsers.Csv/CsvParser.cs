@@ -45,6 +45,10 @@ namespace Lantedor.Platform.Parsers.Csv
         public void Parse(IDataRegistration registration, int skip, int batchSize, Action<IEnumerable<ParsedDataRow>> onRowsReady, Action<ParseError> onParseError, IKeyDeduplicationManager keyDeduplication, CancellationToken cancellation)
         {
             var names = registration.FieldNames;
+            var location = registration.LocationFields;
+            var others = Enumerable.Range(0, names.Length)
+                .Where(i => names[i] != registration.IdField && names[i] != registration.TimeField && !location.Contains(names[i]))
+                .ToArray();
             var batch = new List<ParsedDataRow>();
             var line = 1 + skip;
             foreach (var fields in Rows().Skip(1 + skip))
@@ -57,7 +61,6 @@ namespace Lantedor.Platform.Parsers.Csv
                     continue;
                 }
                 string Value(string name) => fields[Array.IndexOf(names, name)];
-                var location = registration.LocationFields;
                 batch.Add(new ParsedDataRow
                 {
                     Id = registration.IdField == "" ? null : Value(registration.IdField),
@@ -65,9 +68,7 @@ namespace Lantedor.Platform.Parsers.Csv
                     Location = location.Length == 2
                         ? new Coordinate { Latitude = double.Parse(Value(location[0]), CultureInfo.InvariantCulture), Longitude = double.Parse(Value(location[1]), CultureInfo.InvariantCulture) }
                         : null,
-                    OtherFields = Enumerable.Range(0, names.Length)
-                        .Where(i => names[i] != registration.IdField && names[i] != registration.TimeField && !location.Contains(names[i]))
-                        .ToDictionary(i => names[i], i => Formatting.parseToSerializedType(fileName, registration.FieldTypes[i], fields[i])),
+                    OtherFields = others.ToDictionary(i => names[i], i => Formatting.parseToSerializedType(fileName, registration.FieldTypes[i], fields[i])),
                 });
                 if (batch.Count == batchSize)
                 {
