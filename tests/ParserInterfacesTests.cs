@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using Lantedor.Geometry;
@@ -44,6 +45,11 @@ namespace Lantedor.Platform.Parsers.Interfaces.Tests
             Assert.Equal(new[] { raw, csv }, parsers.Keys.OrderBy(k => k));
             var parser = Assert.IsType<TestParser>(parsers[csv]("data.tst"));
             Assert.Equal("data.tst", parser.FileName);
+
+            // An assembly whose attributes fail while they are read is skipped, and the others keep their parsers.
+            var calls = 0;
+            var afterFailure = Reflection.GetParserTypesList(new List<Assembly> { typeof(TestParser).Assembly, typeof(TestParser).Assembly }, key => calls++ == 0 ? throw new TypeLoadException() : "CSV (localized)");
+            Assert.Contains(csv, afterFailure.Keys);
         }
 
         [Fact]

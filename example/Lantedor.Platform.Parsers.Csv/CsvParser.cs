@@ -61,15 +61,23 @@ namespace Lantedor.Platform.Parsers.Csv
                     continue;
                 }
                 string Value(string name) => fields[Array.IndexOf(names, name)];
-                batch.Add(new ParsedDataRow
+                try
                 {
-                    Id = registration.IdField == "" ? null : Value(registration.IdField),
-                    Time = registration.TimeField == "" ? (DateTime?)null : DateTime.Parse(Value(registration.TimeField)).ToUniversalTime(),
-                    Location = location.Length == 2
-                        ? new Coordinate { Latitude = double.Parse(Value(location[0]), CultureInfo.InvariantCulture), Longitude = double.Parse(Value(location[1]), CultureInfo.InvariantCulture) }
-                        : null,
-                    OtherFields = others.ToDictionary(i => names[i], i => Formatting.parseToSerializedType(fileName, registration.FieldTypes[i], fields[i])),
-                });
+                    batch.Add(new ParsedDataRow
+                    {
+                        Id = registration.IdField == "" ? null : Value(registration.IdField),
+                        Time = registration.TimeField == "" ? (DateTime?)null : DateTime.Parse(Value(registration.TimeField)).ToUniversalTime(),
+                        Location = location.Length == 2
+                            ? new Coordinate { Latitude = double.Parse(Value(location[0]), CultureInfo.InvariantCulture), Longitude = double.Parse(Value(location[1]), CultureInfo.InvariantCulture) }
+                            : null,
+                        OtherFields = others.ToDictionary(i => names[i], i => Formatting.parseToSerializedType(fileName, registration.FieldTypes[i], fields[i])),
+                    });
+                }
+                catch (Exception e)
+                {
+                    onParseError(new ParseError($"Line {line}: {e.Message}", 400));
+                    continue;
+                }
                 if (batch.Count == batchSize)
                 {
                     onRowsReady(batch);
