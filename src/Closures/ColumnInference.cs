@@ -125,33 +125,27 @@ namespace Closures
 
 		internal static void DetectLocationFields<TSpec>(TSpec spec, Unit unitVar) where TSpec : IDataRegistration
 		{
-			FSharpOption<string> coordinates = ArrayModule.TryFind<string>(new ColumnInference.ContainsLatMatcher(), spec.FieldNames);
-			FSharpOption<string> coordinates2 = ArrayModule.TryFind<string>(new ColumnInference.ContainsLonMatcher(), spec.FieldNames);
-			FSharpOption<string> coordinates3 = ArrayModule.TryFind<string>(new ColumnInference.ContainsLongMatcher(), spec.FieldNames);
-			FSharpOption<string> coordinates4 = ArrayModule.TryFind<string>(new ColumnInference.ContainsLngMatcher(), spec.FieldNames);
-			if (coordinates == null || (coordinates2 == null && coordinates3 == null && coordinates4 == null))
+			FSharpOption<string> latField = ArrayModule.TryFind<string>(new ColumnInference.ContainsLatMatcher(), spec.FieldNames);
+			FSharpOption<string> lonField = ArrayModule.TryFind<string>(new ColumnInference.ContainsLonMatcher(), spec.FieldNames);
+			FSharpOption<string> longField = ArrayModule.TryFind<string>(new ColumnInference.ContainsLongMatcher(), spec.FieldNames);
+			FSharpOption<string> lngField = ArrayModule.TryFind<string>(new ColumnInference.ContainsLngMatcher(), spec.FieldNames);
+			if (latField == null || (lonField == null && longField == null && lngField == null))
 			{
 				return;
 			}
-			if (coordinates2 != null)
+			if (lonField != null)
 			{
-				string fieldName = coordinates2.Value;
-				string fieldName2 = coordinates.Value;
-				spec.LocationFields = new string[] { fieldName2, fieldName };
+				spec.LocationFields = new string[] { latField.Value, lonField.Value };
 				return;
 			}
-			if (coordinates3 != null)
+			if (longField != null)
 			{
-				string fieldName = coordinates3.Value;
-				string fieldName2 = coordinates.Value;
-				spec.LocationFields = new string[] { fieldName2, fieldName };
+				spec.LocationFields = new string[] { latField.Value, longField.Value };
 				return;
 			}
-			if (coordinates4 != null)
+			if (lngField != null)
 			{
-				string fieldName = coordinates4.Value;
-				string fieldName2 = coordinates.Value;
-				spec.LocationFields = new string[] { fieldName2, fieldName };
+				spec.LocationFields = new string[] { latField.Value, lngField.Value };
 			}
 		}
 
@@ -180,18 +174,18 @@ namespace Closures
 				{
 					throw new ArgumentNullException("array");
 				}
-				int[] array = new int[parsedColumn.Length];
-				for (int i = 0; i < array.Length; i++)
+				int[] dateScores = new int[parsedColumn.Length];
+				for (int i = 0; i < dateScores.Length; i++)
 				{
-					array[i] = ColumnInference.DateScore(parsedColumn[i]);
+					dateScores[i] = ColumnInference.DateScore(parsedColumn[i]);
 				}
-				int num = 0;
-				for (int j = 0; j < array.Length; j++)
+				int dateScoreSum = 0;
+				for (int j = 0; j < dateScores.Length; j++)
 				{
-					num = checked(num + array[j]);
+					dateScoreSum = checked(dateScoreSum + dateScores[j]);
 				}
-				bool flag = ArrayModule.ForAll<ParsedType>(new ColumnInference.IsDateTimeLike(), parsedColumn);
-				if ((double)num / (double)parsedColumn.Length >= 0.6666 && flag)
+				bool allDateTimeLike = ArrayModule.ForAll<ParsedType>(new ColumnInference.IsDateTimeLike(), parsedColumn);
+				if ((double)dateScoreSum / parsedColumn.Length >= 0.6666 && allDateTimeLike)
 				{
 					return typeof(DateTime);
 				}
@@ -234,18 +228,18 @@ namespace Closures
 				{
 					throw new ArgumentNullException("array");
 				}
-				int[] array = new int[parsedColumn.Length];
-				for (int i = 0; i < array.Length; i++)
+				int[] dateScores = new int[parsedColumn.Length];
+				for (int i = 0; i < dateScores.Length; i++)
 				{
-					array[i] = ColumnInference.DateScoreAlt(parsedColumn[i]);
+					dateScores[i] = ColumnInference.DateScoreAlt(parsedColumn[i]);
 				}
-				int num = 0;
-				for (int j = 0; j < array.Length; j++)
+				int dateScoreSum = 0;
+				for (int j = 0; j < dateScores.Length; j++)
 				{
-					num = checked(num + array[j]);
+					dateScoreSum = checked(dateScoreSum + dateScores[j]);
 				}
-				bool flag = ArrayModule.ForAll<ParsedType>(new ColumnInference.IsDateTimeLikeCheck(), parsedColumn);
-				if ((double)num / (double)parsedColumn.Length >= 0.6666 && flag)
+				bool allDateTimeLike = ArrayModule.ForAll<ParsedType>(new ColumnInference.IsDateTimeLikeCheck(), parsedColumn);
+				if ((double)dateScoreSum / parsedColumn.Length >= 0.6666 && allDateTimeLike)
 				{
 					return typeof(DateTime);
 				}
@@ -402,41 +396,35 @@ namespace Closures
 
 			public override ParsedType Invoke(string text)
 			{
-				FSharpOption<string> fsharpOption = InferenceInternal.nullableTryParse(text);
-				if (fsharpOption != null)
+				FSharpOption<string> nullable = InferenceInternal.nullableTryParse(text);
+				if (nullable != null)
 				{
-					string value = fsharpOption.Value;
-					return ParsedType.NewNullableCase(value);
+					return ParsedType.NewNullableCase(nullable.Value);
 				}
-				FSharpOption<int> fsharpOption2 = InferenceInternal.toOptionFunc<string, int>(new ColumnInference.IntTryParser(), text);
-				if (fsharpOption2 != null)
+				FSharpOption<int> integer = InferenceInternal.toOptionFunc<string, int>(new ColumnInference.IntTryParser(), text);
+				if (integer != null)
 				{
-					int value2 = fsharpOption2.Value;
-					return ParsedType.NewIntegerCase(value2);
+					return ParsedType.NewIntegerCase(integer.Value);
 				}
-				FSharpOption<long> fsharpOption3 = InferenceInternal.toOptionFunc<string, long>(new ColumnInference.LongTryParser(), text);
-				if (fsharpOption3 != null)
+				FSharpOption<long> int64 = InferenceInternal.toOptionFunc<string, long>(new ColumnInference.LongTryParser(), text);
+				if (int64 != null)
 				{
-					long value3 = fsharpOption3.Value;
-					return ParsedType.NewLongCase(value3);
+					return ParsedType.NewLongCase(int64.Value);
 				}
-				FSharpOption<double> fsharpOption4 = InferenceInternal.toOptionFunc<string, double>(new ColumnInference.DoubleTryParser(), text);
-				if (fsharpOption4 != null)
+				FSharpOption<double> float64 = InferenceInternal.toOptionFunc<string, double>(new ColumnInference.DoubleTryParser(), text);
+				if (float64 != null)
 				{
-					double value4 = fsharpOption4.Value;
-					return ParsedType.NewFloatCase(value4);
+					return ParsedType.NewFloatCase(float64.Value);
 				}
-				FSharpOption<DateTime> fsharpOption5 = InferenceInternal.toOptionFunc<string, DateTime>(new ColumnInference.DateTimeTryParser(), text);
-				if (fsharpOption5 != null)
+				FSharpOption<DateTime> dateTime = InferenceInternal.toOptionFunc<string, DateTime>(new ColumnInference.DateTimeTryParser(), text);
+				if (dateTime != null)
 				{
-					DateTime value5 = fsharpOption5.Value;
-					return ParsedType.NewDateTimeCase(value5);
+					return ParsedType.NewDateTimeCase(dateTime.Value);
 				}
-				FSharpOption<bool> fsharpOption6 = InferenceInternal.boolTryParse(text);
-				if (fsharpOption6 != null)
+				FSharpOption<bool> boolean = InferenceInternal.boolTryParse(text);
+				if (boolean != null)
 				{
-					bool value6 = fsharpOption6.Value;
-					return ParsedType.NewBoolCase(value6);
+					return ParsedType.NewBoolCase(boolean.Value);
 				}
 				return ParsedType.NewStringCase(text);
 			}
@@ -509,47 +497,40 @@ namespace Closures
 
 			public override ParsedType Invoke(string text)
 			{
-				FSharpOption<string> fsharpOption = InferenceInternal.nullableTryParse(text);
-				if (fsharpOption != null)
+				FSharpOption<string> nullable = InferenceInternal.nullableTryParse(text);
+				if (nullable != null)
 				{
-					string value = fsharpOption.Value;
-					return ParsedType.NewNullableCase(value);
+					return ParsedType.NewNullableCase(nullable.Value);
 				}
-				FSharpOption<int> fsharpOption2 = InferenceInternal.toOptionFunc<string, int>(new ColumnInference.GeoIntTryParser(), text);
-				if (fsharpOption2 != null)
+				FSharpOption<int> integer = InferenceInternal.toOptionFunc<string, int>(new ColumnInference.GeoIntTryParser(), text);
+				if (integer != null)
 				{
-					int value2 = fsharpOption2.Value;
-					return ParsedType.NewIntegerCase(value2);
+					return ParsedType.NewIntegerCase(integer.Value);
 				}
-				FSharpOption<long> fsharpOption3 = InferenceInternal.toOptionFunc<string, long>(new ColumnInference.GeoLongTryParser(), text);
-				if (fsharpOption3 != null)
+				FSharpOption<long> int64 = InferenceInternal.toOptionFunc<string, long>(new ColumnInference.GeoLongTryParser(), text);
+				if (int64 != null)
 				{
-					long value3 = fsharpOption3.Value;
-					return ParsedType.NewLongCase(value3);
+					return ParsedType.NewLongCase(int64.Value);
 				}
-				FSharpOption<double> fsharpOption4 = InferenceInternal.toOptionFunc<string, double>(new ColumnInference.GeoDoubleTryParser(), text);
-				if (fsharpOption4 != null)
+				FSharpOption<double> float64 = InferenceInternal.toOptionFunc<string, double>(new ColumnInference.GeoDoubleTryParser(), text);
+				if (float64 != null)
 				{
-					double value4 = fsharpOption4.Value;
-					return ParsedType.NewFloatCase(value4);
+					return ParsedType.NewFloatCase(float64.Value);
 				}
-				FSharpOption<DateTime> fsharpOption5 = InferenceInternal.toOptionFunc<string, DateTime>(new ColumnInference.GeoDateTimeTryParser(), text);
-				if (fsharpOption5 != null)
+				FSharpOption<DateTime> dateTime = InferenceInternal.toOptionFunc<string, DateTime>(new ColumnInference.GeoDateTimeTryParser(), text);
+				if (dateTime != null)
 				{
-					DateTime value5 = fsharpOption5.Value;
-					return ParsedType.NewDateTimeCase(value5);
+					return ParsedType.NewDateTimeCase(dateTime.Value);
 				}
-				FSharpOption<bool> fsharpOption6 = InferenceInternal.boolTryParse(text);
-				if (fsharpOption6 != null)
+				FSharpOption<bool> boolean = InferenceInternal.boolTryParse(text);
+				if (boolean != null)
 				{
-					bool value6 = fsharpOption6.Value;
-					return ParsedType.NewBoolCase(value6);
+					return ParsedType.NewBoolCase(boolean.Value);
 				}
-				FSharpOption<InferenceInternal.GeoPoint> fsharpOption7 = InferenceInternal.geoPointTryParse(text);
-				if (fsharpOption7 != null)
+				FSharpOption<InferenceInternal.GeoPoint> geoPoint = InferenceInternal.geoPointTryParse(text);
+				if (geoPoint != null)
 				{
-					InferenceInternal.GeoPoint value7 = fsharpOption7.Value;
-					return ParsedType.NewGeoPointCase(value7);
+					return ParsedType.NewGeoPointCase(geoPoint.Value);
 				}
 				return ParsedType.NewStringCase(text);
 			}
@@ -929,12 +910,12 @@ namespace Closures
 				{
 					throw new ArgumentNullException("array");
 				}
-				ParsedType[] array2 = new ParsedType[array.Length];
-				for (int i = 0; i < array2.Length; i++)
+				ParsedType[] parsed = new ParsedType[array.Length];
+				for (int i = 0; i < parsed.Length; i++)
 				{
-					array2[i] = this.mapping.Invoke(array[i]);
+					parsed[i] = this.mapping.Invoke(array[i]);
 				}
-				return array2;
+				return parsed;
 			}
 
 			[DebuggerBrowsable(DebuggerBrowsableState.Never)]
