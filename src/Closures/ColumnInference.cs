@@ -292,7 +292,7 @@ namespace Closures
 				ParsedType.FloatCase floatCase2 = (ParsedType.FloatCase)obj;
 				double item = floatCase.item;
 				double item2 = floatCase2.item;
-				return item == item2 || (item != item && item2 != item2);
+				return item == item2 || (double.IsNaN(item) && double.IsNaN(item2));
 			}
 			case 3:
 			{

@@ -62,11 +62,11 @@ namespace Lantedor.Platform.Parsers.Interfaces {
         return num1;
       }
 
-      if ((Int32)this.DialogKind < (Int32)obj.DialogKind) {
+      if (this.DialogKind < obj.DialogKind) {
         return -1;
       }
 
-      return (Int32)this.DialogKind > (Int32)obj.DialogKind ? 1 : 0;
+      return this.DialogKind > obj.DialogKind ? 1 : 0;
     }
 
     public Int32 CompareTo(Object obj) => this.CompareTo((FileDialogKey)obj);
@@ -91,11 +91,11 @@ namespace Lantedor.Platform.Parsers.Interfaces {
         return num1;
       }
 
-      if ((Int32)this.DialogKind < (Int32)v.DialogKind) {
+      if (this.DialogKind < v.DialogKind) {
         return -1;
       }
 
-      return (Int32)this.DialogKind > (Int32)v.DialogKind ? 1 : 0;
+      return this.DialogKind > v.DialogKind ? 1 : 0;
     }
 
     public Int32 GetHashCode(IEqualityComparer comp) {
@@ -178,7 +178,7 @@ namespace Lantedor.Platform.Parsers.Interfaces {
     public FileDialogKey GetKey() => new FileDialogKey(this.formattedExtension, this.displayName, this.DialogSelection);
 
     public String FormatDisplayName(Func<ParserNameKey, String> formatter) {
-      if ((Int32)this.NameKey == -1) {
+      if (this.NameKey == ParserNameKey.None) {
         return this.displayName;
       }
 

@@ -24,7 +24,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
                 {
                     TryLoadDependency(candidate, dependency);
                 }
-                QuerySource<Type, IEnumerable> allTypes = new QuerySource<Type, IEnumerable>((IEnumerable<Type>)AssemblyExtensions.SafeGetTypes(assembly));
+                QuerySource<Type, IEnumerable> allTypes = new QuerySource<Type, IEnumerable>(AssemblyExtensions.SafeGetTypes(assembly));
                 QuerySource<Type, IEnumerable> parserTypes = ExtraTopLevelOperators.query.Select<Type, IEnumerable, Type>(ExtraTopLevelOperators.query.Where<Type, IEnumerable>(ExtraTopLevelOperators.query.For<Type, IEnumerable, Type, object>(allTypes, new TypeToSingletonQuery()), new ParserInterfaceFilter()), new TypeIdentity());
                 if (!SeqModule.IsEmpty<Type>(parserTypes.Source))
                 {

@@ -177,7 +177,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
 
             public override bool Invoke(FSharpOption<IEnumerable<Tuple<FileDialogKey, Func<string, IParser>>>> option)
             {
-                return (object)option != null;
+                return option != null;
             }
         }
 
@@ -220,7 +220,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
 
             public override bool Invoke(FSharpOption<Tuple<FileDialogKey, Func<string, IParser>>> option)
             {
-                return (object)option != null;
+                return option != null;
             }
         }
 
@@ -327,7 +327,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
             {
                 try
                 {
-                    QuerySource<Type, System.Collections.IEnumerable> allTypes = new QuerySource<Type, System.Collections.IEnumerable>((IEnumerable<Type>)AssemblyExtensions.SafeGetTypes(assembly));
+                    QuerySource<Type, System.Collections.IEnumerable> allTypes = new QuerySource<Type, System.Collections.IEnumerable>(AssemblyExtensions.SafeGetTypes(assembly));
                     QuerySource<Type, System.Collections.IEnumerable> parserTypes = ExtraTopLevelOperators.query.Select<Type, System.Collections.IEnumerable, Type>(ExtraTopLevelOperators.query.Where<Type, System.Collections.IEnumerable>(ExtraTopLevelOperators.query.For<Type, System.Collections.IEnumerable, Type, object>(allTypes, new TypeToSingletonQuerySource()), new ParserInterfaceCheck()), new TypeIdentityMap());
                     IEnumerable<Type> distinctTypes = SeqModule.Distinct<Type>(parserTypes.Source);
                     return FSharpOption<IEnumerable<Tuple<FileDialogKey, Func<string, IParser>>>>.Some(SeqModule.ToArray<Tuple<FileDialogKey, Func<string, IParser>>>(SeqModule.Concat<IEnumerable<Tuple<FileDialogKey, Func<string, IParser>>>, Tuple<FileDialogKey, Func<string, IParser>>>(SeqModule.Map<Type, IEnumerable<Tuple<FileDialogKey, Func<string, IParser>>>>(new TypeParserEntriesMapper(nameLocalizer), distinctTypes))));
