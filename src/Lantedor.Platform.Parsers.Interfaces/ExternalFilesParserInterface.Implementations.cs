@@ -44,22 +44,22 @@ namespace Lantedor.Platform.Parsers.Interfaces {
       => ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<FileDialogKey, String>>(new PrintfFormat<FSharpFunc<FileDialogKey, String>, Unit, String, String, FileDialogKey>("%+A")).Invoke(this);
 
     public Int32 CompareTo(FileDialogKey obj) {
-      var result = String.CompareOrdinal(this.FileExtension, obj.FileExtension);
-      if (result < 0) {
-        return result;
+      var extensionOrder = String.CompareOrdinal(this.FileExtension, obj.FileExtension);
+      if (extensionOrder < 0) {
+        return extensionOrder;
       }
 
-      if (result > 0) {
-        return result;
+      if (extensionOrder > 0) {
+        return extensionOrder;
       }
 
-      var num1 = String.CompareOrdinal(this.DisplayLabel, obj.DisplayLabel);
-      if (num1 < 0) {
-        return num1;
+      var displayNameOrder = String.CompareOrdinal(this.DisplayLabel, obj.DisplayLabel);
+      if (displayNameOrder < 0) {
+        return displayNameOrder;
       }
 
-      if (num1 > 0) {
-        return num1;
+      if (displayNameOrder > 0) {
+        return displayNameOrder;
       }
 
       if (this.DialogKind < obj.DialogKind) {
@@ -74,21 +74,21 @@ namespace Lantedor.Platform.Parsers.Interfaces {
     public Int32 CompareTo(Object obj, IComparer comp) {
       var v = (FileDialogKey)obj;
 
-      var result = String.CompareOrdinal(this.FileExtension, v.FileExtension);
-      if (result < 0) {
-        return result;
+      var extensionOrder = String.CompareOrdinal(this.FileExtension, v.FileExtension);
+      if (extensionOrder < 0) {
+        return extensionOrder;
       }
 
-      if (result > 0) {
-        return result;
+      if (extensionOrder > 0) {
+        return extensionOrder;
       }
-      var num1 = String.CompareOrdinal(this.DisplayLabel, v.DisplayLabel);
-      if (num1 < 0) {
-        return num1;
+      var displayNameOrder = String.CompareOrdinal(this.DisplayLabel, v.DisplayLabel);
+      if (displayNameOrder < 0) {
+        return displayNameOrder;
       }
 
-      if (num1 > 0) {
-        return num1;
+      if (displayNameOrder > 0) {
+        return displayNameOrder;
       }
 
       if (this.DialogKind < v.DialogKind) {
@@ -99,11 +99,11 @@ namespace Lantedor.Platform.Parsers.Interfaces {
     }
 
     public Int32 GetHashCode(IEqualityComparer comp) {
-      var num = 0;
-      num = -1640531527 + ((Int32)this.DialogKind + ((num << 6) + (num >> 2)));
-      num = -1640531527 + ((this.DisplayLabel == null ? 0 : this.DisplayLabel.GetHashCode()) + ((num << 6) + (num >> 2)));
-      num = -1640531527 + ((this.FileExtension == null ? 0 : this.FileExtension.GetHashCode()) + ((num << 6) + (num >> 2)));
-      return num;
+      var hash = 0;
+      hash = -1640531527 + ((Int32)this.DialogKind + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + ((this.DisplayLabel == null ? 0 : this.DisplayLabel.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+      hash = -1640531527 + ((this.FileExtension == null ? 0 : this.FileExtension.GetHashCode()) + ((hash << 6) + (hash >> 2)));
+      return hash;
     }
 
     public override Int32 GetHashCode() => this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
