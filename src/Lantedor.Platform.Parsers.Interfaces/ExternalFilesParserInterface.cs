@@ -13,7 +13,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
 {
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     [Serializable]
-    public delegate void DuplicateKeyDetectedDelegate(object p0, DuplicateKeyDetectedEventArgs p1);
+    public delegate void DuplicateKeyDetectedDelegate(object sender, DuplicateKeyDetectedEventArgs args);
 
     /// <summary>
     /// The event argument class for the DuplicateKeyDetected event.

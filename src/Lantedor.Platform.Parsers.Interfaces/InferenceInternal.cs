@@ -34,31 +34,31 @@ namespace Lantedor.Platform.Parsers.Interfaces
 
         public static Tuple<bool, int> intTryParse(string s)
         {
-            var defaultValue = 0;
+            var value = 0;
             var success = int.TryParse(
                 s,
                 NumberStyles.Integer | NumberStyles.AllowParentheses | NumberStyles.AllowThousands | NumberStyles.AllowCurrencySymbol,
                 CultureInfo.InvariantCulture,
-                out defaultValue);
-            return new Tuple<bool, int>(success, defaultValue);
+                out value);
+            return new Tuple<bool, int>(success, value);
         }
 
         public static Tuple<bool, long> int64TryParse(string s)
         {
-            var defaultValue = 0L;
+            var value = 0L;
             var success = long.TryParse(
                 s,
                 NumberStyles.Integer | NumberStyles.AllowParentheses | NumberStyles.AllowThousands | NumberStyles.AllowCurrencySymbol,
                 CultureInfo.InvariantCulture,
-                out defaultValue);
-            return new Tuple<bool, long>(success, defaultValue);
+                out value);
+            return new Tuple<bool, long>(success, value);
         }
 
         public static Tuple<bool, double> floatTryParse(string s)
         {
-            var defaultValue = 0.0;
-            var success = double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out defaultValue);
-            return new Tuple<bool, double>(success, defaultValue);
+            var value = 0.0;
+            var success = double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out value);
+            return new Tuple<bool, double>(success, value);
         }
 
         public static FSharpOption<U> toOptionFunc<T, U>(FSharpFunc<T, Tuple<bool, U>> tryParse, T s)
@@ -69,8 +69,8 @@ namespace Lantedor.Platform.Parsers.Interfaces
 
         public static FSharpOption<bool> boolTryParse(string s)
         {
-            var defaultValue = false;
-            return bool.TryParse(s, out defaultValue) ? FSharpOption<bool>.Some(defaultValue) : FSharpOption<bool>.None;
+            var value = false;
+            return bool.TryParse(s, out value) ? FSharpOption<bool>.Some(value) : FSharpOption<bool>.None;
         }
 
         [Serializable]

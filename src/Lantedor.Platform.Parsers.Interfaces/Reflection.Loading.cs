@@ -13,7 +13,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
 {
     public static partial class Reflection
     {
-        internal static void df(List<Assembly> list, Assembly executingAssembly, Unit unitVar)
+        internal static void AddParserAssemblies(List<Assembly> list, Assembly executingAssembly, Unit unitVar)
         {
             string thisFolder = Path.GetDirectoryName(executingAssembly.Location);
             IEnumerable<string> candidates = SeqModule.Collect<string, IEnumerable<string>, string>(new PrependedFileFinder(thisFolder), AcceptedFilePrepends);

@@ -63,7 +63,7 @@ namespace Lantedor.Platform.Parsers.Interfaces
                 Assembly executingAssembly = Assembly.GetExecutingAssembly();
                 if (executingAssembly != null)
                 {
-                    df(list, executingAssembly, null);
+                    AddParserAssemblies(list, executingAssembly, null);
                 }
             }
             catch (Exception)
